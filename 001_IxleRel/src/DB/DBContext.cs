@@ -1,6 +1,7 @@
 using Valdavan.License;
 using IxleRel.Controllers;
 using IxleRel.DB.Models;
+using IxleRel.Enums;
 using IxleRel.Helpers;
 using System;
 using System.Collections.Generic;
