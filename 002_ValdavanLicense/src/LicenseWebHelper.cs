@@ -11,7 +11,7 @@ namespace Valdavan.License
     /// </summary>
     internal class LicenseWebHelper
     {
-        private const string webServiceUrl = @"https://licensing.vendor.example/api/v1/App/";
+        private readonly string webServiceUrl = Environment.GetEnvironmentVariable("LICENSE_SERVICE_URL") ?? @"https://licensing.vendor.example/api/v1/App/";
 
         private string _nip { get; set; } // NIP u¿ytkownika, który za³o¿y³ licencje
         private string _token { get; set; }
