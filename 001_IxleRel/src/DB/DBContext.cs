@@ -1447,10 +1447,41 @@ where SqC_ID = @ID;";
 
 			try
 			{
-				string query = "";
+				// Swaps SqC_OrdinalNumber with the nearest control of the same query: the next one
+				// for down, else the previous one. At the first or last place nothing changes.
+				string query = @"declare @EsQID int, @OrdinalNumber int, @OtherID int, @OtherOrdinalNumber int;
+select @EsQID = SqC_EsQID, @OrdinalNumber = SqC_OrdinalNumber
+from AO.Excel2SQLQueryControl
+where SqC_ID = @ID;
+
+if @Down = 1
+begin
+	select top 1 @OtherID = SqC_ID, @OtherOrdinalNumber = SqC_OrdinalNumber
+	from AO.Excel2SQLQueryControl
+	where SqC_EsQID = @EsQID
+		  and SqC_OrdinalNumber > @OrdinalNumber
+	order by SqC_OrdinalNumber asc;
+end else
+begin
+	select top 1 @OtherID = SqC_ID, @OtherOrdinalNumber = SqC_OrdinalNumber
+	from AO.Excel2SQLQueryControl
+	where SqC_EsQID = @EsQID
+		  and SqC_OrdinalNumber < @OrdinalNumber
+	order by SqC_OrdinalNumber desc;
+end
+
+if @OtherID is not null
+begin
+	update AO.Excel2SQLQueryControl set SqC_OrdinalNumber = case when SqC_ID = @ID then @OtherOrdinalNumber
+																  else @OrdinalNumber
+															 end
+	where SqC_ID in (@ID, @OtherID);
+end";
 				conn = GetOpenSqlConnection();
 
 				SqlCommand cmd = new SqlCommand(query, conn) { CommandType = CommandType.Text, CommandTimeout = 30000 };
+				cmd.Parameters.Add("ID", SqlDbType.Int).Value = id;
+				cmd.Parameters.Add("Down", SqlDbType.Bit).Value = down;
 				cmd.ExecuteNonQuery();
 			}
 			catch (Exception ex)
