@@ -68,7 +68,7 @@ namespace IxleRel.Controllers
         public static bool LogIn(out string errorMessage)
         {
             errorMessage = string.Empty;
-            bool result = false;
+            bool result = IsLogged;
             int retValue = -1;
             if (!IsLogged)
             {
@@ -114,6 +114,7 @@ namespace IxleRel.Controllers
             if (IsLogged)
             {
                 XLApi.XLLogout(SessionID);
+                IsLogged = false;
             }
         }
 

@@ -453,8 +453,8 @@ GO
 			}
 			else
 			{
-				ConnectionStringToExcelOperations = $"Data Source={serverName};Initial Catalog={databaseName};" +
-							$"Persist Security Info=True;User ID={userName};Password={password}";
+				ConnectionStringToExcelOperations = new SqlConnectionStringBuilder { DataSource = serverName, InitialCatalog = databaseName,
+							PersistSecurityInfo = true, UserID = userName, Password = password }.ConnectionString;
 			}
 
 			SqlConnection conn = null;
