@@ -23,9 +23,9 @@ namespace IxleRel.Controllers
 
                     using (MemoryStream memoryStream = new MemoryStream(buffer))
                     {
-                        using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                        using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                         {
-                            using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                            using (StreamReader streamReader = new StreamReader(cryptoStream))
                             {
                                 return streamReader.ReadToEnd();
                             }
@@ -53,15 +53,14 @@ namespace IxleRel.Controllers
 
                     using (MemoryStream memoryStream = new MemoryStream())
                     {
-                        using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                        using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                         {
-                            using (StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream))
+                            using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                             {
                                 streamWriter.Write(plainText);
                             }
 
-                            byte[] array = memoryStream.ToArray();
-                            return Convert.ToBase64String(array);
+                            return Convert.ToBase64String(memoryStream.ToArray());
                         }
                     }
                 }
