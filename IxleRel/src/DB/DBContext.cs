@@ -1621,7 +1621,7 @@ end";
 			List<SqlParameter> controls, long sessionID, bool onlyPreviewMode = false)
 		{
 			// The default status is 1 when the query returns no status row at all.
-			int queryResult = 1;
+			int queryResult = (int)QueryResult.OK;
 			string queryMessage = "";
 			int returnValue = 0;
 			int additionalReturnValue = 0;
@@ -1761,7 +1761,7 @@ end catch");
 				// message, return value and additional value are taken from columns 2 to 4 when
 				// present. Rows with any other first value are ignored.
 				int returnResult = -1;
-				int fileldCount = 0;
+				int fieldCount = 0;
 				using (SqlDataReader reader = cmd.ExecuteReader())
 				{
 					// The last matching row wins, across all result sets, so a later status row
@@ -1770,20 +1770,20 @@ end catch");
 					{
 						try
 						{
-							fileldCount = reader.FieldCount;
+							fieldCount = reader.FieldCount;
 							returnResult = Convert.ToInt32(reader[0]);
-							if (returnResult == 1 || returnResult == 2 || returnResult == 3)
+							if (returnResult == (int)QueryResult.OK || returnResult == (int)QueryResult.Error || returnResult == (int)QueryResult.Warning)
 							{
 								queryResult = returnResult;
-								if (fileldCount > 1)
+								if (fieldCount > 1)
 								{
 									queryMessage = reader[1].ToString();
 								}
-								if (fileldCount > 2)
+								if (fieldCount > 2)
 								{
 									returnValue = Convert.ToInt32(reader[2]);
 								}
-								if (fileldCount > 3)
+								if (fieldCount > 3)
 								{
 									additionalReturnValue = Convert.ToInt32(reader[3]);
 								}
@@ -1802,20 +1802,20 @@ end catch");
 						{
 							try
 							{
-								fileldCount = reader.FieldCount;
+								fieldCount = reader.FieldCount;
 								returnResult = Convert.ToInt32(reader[0]);
-								if (returnResult == 1 || returnResult == 2 || returnResult == 3)
+								if (returnResult == (int)QueryResult.OK || returnResult == (int)QueryResult.Error || returnResult == (int)QueryResult.Warning)
 								{
 									queryResult = returnResult;
-									if (fileldCount > 1)
+									if (fieldCount > 1)
 									{
 										queryMessage = reader[1].ToString();
 									}
-									if (fileldCount > 2)
+									if (fieldCount > 2)
 									{
 										returnValue = Convert.ToInt32(reader[2]);
 									}
-									if (fileldCount > 3)
+									if (fieldCount > 3)
 									{
 										additionalReturnValue = Convert.ToInt32(reader[3]);
 									}
@@ -1834,7 +1834,7 @@ end catch");
 				// Errors on the client side, such as a connection failure, a bad parameter value
 				// or a timeout, are reported as status 2 with this prefix. This is the same status
 				// the SQL catch uses.
-				queryResult = 2;
+				queryResult = (int)QueryResult.Error;
 				queryMessage = $"Błąd po stronie ADO: {ex.Message}";
 				returnValue = 0;
 				additionalReturnValue = 0;
