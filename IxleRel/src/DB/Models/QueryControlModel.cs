@@ -1,3 +1,5 @@
+using IxleRel.Enums;
+
 namespace IxleRel.DB.Models
 {
     public class QueryControlModel
@@ -51,15 +53,15 @@ namespace IxleRel.DB.Models
             {
                 switch (SqV_VariableType)
                 {
-                    case 1:
+                    case (int)QueryParameterType.String:
                         return "VARCHAR";
-                    case 2:
+                    case (int)QueryParameterType.Boolean:
                         return "BIT";
-                    case 3:
+                    case (int)QueryParameterType.Int:
                         return "INT";
-                    case 4:
+                    case (int)QueryParameterType.Money:
                         return "DECIMAL";
-                    case 5:
+                    case (int)QueryParameterType.DateTime:
                         return "DATETIME";
                     default:
                         return "NIEOBSŁUŻONY TYP";
